@@ -860,9 +860,9 @@ namespace SGPMVeltalix
                                         bool grados = false;
 
                                         if (grado == 0
-                                            || grado == '1'
-                                            || grado == '2'
-                                            || grado == '3')
+                                            || grado == 1
+                                            || grado == 2
+                                            || grado == 3)
                                             grados = true;
 
                                         if (grados)
