@@ -86,7 +86,8 @@ namespace SqlServer
                                 baseDatos = Login(datos, respuesta, out catalogo);
                                 break;
                             case 0x01: // SQL batch
-                                Lote(baseDatos, catalogo, Encoding.Unicode.GetString(datos, SaltarEncabezados(datos), datos.Length - SaltarEncabezados(datos)), respuesta);
+                                int inicio = SaltarEncabezados(datos);
+                                Lote(baseDatos, catalogo, Encoding.Unicode.GetString(datos, inicio, datos.Length - inicio), respuesta);
                                 break;
                             case 0x03: // RPC
                                 Rpc(baseDatos, catalogo, datos, respuesta);
@@ -251,9 +252,7 @@ namespace SqlServer
                 {
                     using (SqliteCommand comando = new SqliteCommand(sentencias[i], baseDatos))
                     {
-                        foreach (SqliteParameter p in parametros)
-                            if (sentencias[i].IndexOf(p.ParameterName, StringComparison.OrdinalIgnoreCase) >= 0)
-                                comando.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
+                        comando.Parameters.AddRange(parametros);
                         using (SqliteDataReader lector = comando.ExecuteReader())
                         {
                             if (lector.FieldCount > 0)

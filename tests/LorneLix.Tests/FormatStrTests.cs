@@ -68,5 +68,13 @@ namespace LorneLix.Tests
             Assert.Equal(letras, formatStr.rGetTextNumberSt(numero));
             Assert.Equal(letras, new formatStr().rGetTextNumber(numero));
         }
+
+        [Fact]
+        public void MillonesEnLetras()
+        {
+            string letras = formatStr.rGetTextNumberSt(2500300);
+            Assert.StartsWith("dos millones", letras);
+            Assert.EndsWith("quinientos mil trescientos", letras);
+        }
     }
 }
