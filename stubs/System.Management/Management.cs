@@ -85,8 +85,10 @@ namespace System.Management
 
         private static string SerieBios()
         {
+            // Como WMI en una maquina virtual: null cuando la maquina no da numero de serie
             string serie = Leer("/sys/class/dmi/id/product_serial");
-            return serie.Length > 0 ? serie : Leer("/proc/device-tree/serial-number");
+            serie = serie.Length > 0 ? serie : Leer("/proc/device-tree/serial-number");
+            return serie.Length > 0 ? serie : null;
         }
 
         private static uint Numero(Dictionary<string, string> cpu, string nombre)

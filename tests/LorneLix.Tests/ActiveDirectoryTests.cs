@@ -39,7 +39,8 @@ namespace LorneLix.Tests
         {
             ActiveDirectory ad = new ActiveDirectory();
             Assert.Equal("", ad.returnProperty("an*", "mail"));
-            Assert.Equal(new NullReferenceException().Message, ad.returnProperty("ana", "telephoneNumber"));
+            Assert.Equal("", ad.returnProperty("ana", "telephoneNumber"));
+            Assert.Equal("", ad.returnProperty("an*", "mail"));
         }
 
         [Fact]

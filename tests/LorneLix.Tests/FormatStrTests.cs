@@ -1,3 +1,4 @@
+using System.Globalization;
 using LorneLix.Strings;
 using Xunit;
 
@@ -37,6 +38,17 @@ namespace LorneLix.Tests
             Assert.Equal("00314", formatStr.rGetStringFormatAsNumSt(3.14159, 5));
             Assert.Equal("0250", formatStr.rGetStringFormatAsNumSt(2.5f, 4));
             Assert.Equal("1234", formatStr.rGetStringFormatAsNumSt("12345.67", 4));
+
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                Assert.Equal("00001250", formatStr.rGetStringFormatAsNumSt(12.5m, 8));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cultura;
+            }
         }
 
         [Fact]
@@ -44,10 +56,13 @@ namespace LorneLix.Tests
         {
             Assert.Equal("A   B", formatStr.rGetStringFormatSt("A#B", " ", 5, "#"));
             Assert.Equal("AB", formatStr.rGetStringFormatSt("AB", " ", 2, "#"));
+            Assert.Equal("AB", formatStr.rGetStringFormatSt("AB", " ", 4, "#"));
+            Assert.Equal("ABC", formatStr.rGetStringFormatSt("ABCD", " ", 3, "#"));
         }
 
         [Theory]
         [InlineData(0, "cero")]
+        [InlineData(-45, "menos cuarenta y cinco")]
         [InlineData(7.9, "siete")]
         [InlineData(16, "dieciseis")]
         [InlineData(21, "veintiuno")]
@@ -72,9 +87,8 @@ namespace LorneLix.Tests
         [Fact]
         public void MillonesEnLetras()
         {
-            string letras = formatStr.rGetTextNumberSt(2500300);
-            Assert.StartsWith("dos millones", letras);
-            Assert.EndsWith("quinientos mil trescientos", letras);
+            Assert.Equal("dos millones quinientos mil trescientos", formatStr.rGetTextNumberSt(2500300));
+            Assert.Equal("dos millones", formatStr.rGetTextNumberSt(2000000));
         }
     }
 }

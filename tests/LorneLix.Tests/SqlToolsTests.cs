@@ -104,6 +104,9 @@ namespace LorneLix.Tests
 
             error = Assert.Throws<SqlException>(() => SqlTools.rSendNonQueryS(sql.Servidor, baseDatos, "sa", "otra", "SELECT 1"));
             Assert.Contains("Login failed for user 'sa'", error.Message);
+
+            error = Assert.Throws<SqlException>(() => SqlTools.rSendNonQueryS(sql.Servidor, baseDatos, "sa", "otra;clave", "SELECT 1"));
+            Assert.Contains("Login failed for user 'sa'", error.Message);
         }
     }
 }

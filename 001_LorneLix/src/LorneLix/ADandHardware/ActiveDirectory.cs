@@ -34,16 +34,16 @@ namespace LorneLix.ADandHardware
                 try
                 {
                     DirectoryEntry userFound = foundUser.GetDirectoryEntry();
-                    return userFound.Properties[propertyName].Value.ToString();
+                    return Convert.ToString(userFound.Properties[propertyName].Value);
                 }
              
                 catch (Exception e)
                 {
                     err = e.Message;
-                    return err;
+                    return "";
                 }
             }
-            return err;
+            return "";
         }
 
         public bool resetPassword(string userDn, string password)

@@ -80,7 +80,7 @@ namespace LorneLix.ADandHardware
                 {
                     if (property.Name == "ProcessorId")
                     {
-                        return property.Value.ToString();
+                        return Convert.ToString(property.Value);
                     }
                 }
             }
@@ -97,7 +97,7 @@ namespace LorneLix.ADandHardware
                 {
                     if (property.Name == "SerialNumber")
                     {
-                        return property.Value.ToString();
+                        return Convert.ToString(property.Value);
                     }
                 }
             }
@@ -114,7 +114,7 @@ namespace LorneLix.ADandHardware
                 {
                     if (property.Name == "NumberOfCores")
                     {
-                        return property.Value.ToString();
+                        return Convert.ToString(property.Value);
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace LorneLix.Mailing
                 gmail gm = new gmail(gmailUser, gmailPass, remiente, nombre, to[0]);
                 gm.rSetInfo(body, subject);
 
-                foreach (string s in to)
+                foreach (string s in to.GetRange(1, to.Count - 1))
                 {
                     gm.rAddTo(s);
                 }
@@ -74,14 +74,16 @@ namespace LorneLix.Mailing
         public void rSend()
         {
             // smtp settings 
-            SmtpClient mClient = new SmtpClient();
-            mClient.Port = gmailPort;
-            mClient.Host = gmailServer;
-            mClient.EnableSsl = true;
-            //Send e - mail alerts use gmail 
-            mClient.Credentials = new NetworkCredential(gmailUserName, gmailPassword);
-            //Sending 
-            mClient.Send(this);
+            using (SmtpClient mClient = new SmtpClient())
+            {
+                mClient.Port = gmailPort;
+                mClient.Host = gmailServer;
+                mClient.EnableSsl = true;
+                //Send e - mail alerts use gmail 
+                mClient.Credentials = new NetworkCredential(gmailUserName, gmailPassword);
+                //Sending 
+                mClient.Send(this);
+            }
 
         }
 

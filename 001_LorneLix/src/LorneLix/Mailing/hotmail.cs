@@ -40,7 +40,7 @@ namespace LorneLix.Mailing
                 hotmail gm = new hotmail(hotmailUser, hotmailPass, remiente, nombre, to[0]);
                 gm.rSetInfo(body, subject);
 
-                foreach (string s in to)
+                foreach (string s in to.GetRange(1, to.Count - 1))
                 {
                     gm.rAddTo(s);
                 }
@@ -70,14 +70,16 @@ namespace LorneLix.Mailing
         public void rSend()
         {
             // smtp settings 
-            SmtpClient mClient = new SmtpClient();
-            mClient.Port = hotmailPort;
-            mClient.Host = hotmailServer;
-            mClient.EnableSsl = true;
-            //Send e - mail alerts use hotmail 
-            mClient.Credentials = new NetworkCredential(hotmailUserName, hotmailPassword);
-            //Sending 
-            mClient.Send(this);
+            using (SmtpClient mClient = new SmtpClient())
+            {
+                mClient.Port = hotmailPort;
+                mClient.Host = hotmailServer;
+                mClient.EnableSsl = true;
+                //Send e - mail alerts use hotmail 
+                mClient.Credentials = new NetworkCredential(hotmailUserName, hotmailPassword);
+                //Sending 
+                mClient.Send(this);
+            }
 
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace LorneLix.Strings
 {
@@ -50,7 +51,7 @@ namespace LorneLix.Strings
         public static string rGetStringFormatAsNumSt(string aFormatear, int sizeOfString)
         {
 
-            aFormatear = Math.Round( Convert.ToDouble( aFormatear), 2).ToString("0.00").Replace(".", "");
+            aFormatear = Math.Round( Convert.ToDouble( aFormatear), 2).ToString("0.00", CultureInfo.InvariantCulture).Replace(".", "");
             string relleno = "0";
             ladoRelleno ladoARellenar = ladoRelleno.izquierda;
             string rvz = "";
@@ -88,7 +89,7 @@ namespace LorneLix.Strings
         public static string rGetStringFormatAsNumSt(decimal aFormatearDe, int sizeOfString)
         {
 
-            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00").Replace(".", "");
+            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00", CultureInfo.InvariantCulture).Replace(".", "");
             string relleno = "0";
             ladoRelleno ladoARellenar = ladoRelleno.izquierda;
             string rvz = "";
@@ -126,7 +127,7 @@ namespace LorneLix.Strings
         public static string rGetStringFormatAsNumSt(float aFormatearDe, int sizeOfString)
         {
 
-            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00").Replace(".", "");
+            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00", CultureInfo.InvariantCulture).Replace(".", "");
             string relleno = "0";
             ladoRelleno ladoARellenar = ladoRelleno.izquierda;
             string rvz = "";
@@ -164,7 +165,7 @@ namespace LorneLix.Strings
         public static string rGetStringFormatAsNumSt(double aFormatearDe, int sizeOfString)
         {
 
-            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00").Replace(".", "");
+            string aFormatear = Math.Round(aFormatearDe, 2).ToString("0.00", CultureInfo.InvariantCulture).Replace(".", "");
             string relleno = "0";
             ladoRelleno ladoARellenar = ladoRelleno.izquierda;
             string rvz = "";
@@ -253,7 +254,11 @@ namespace LorneLix.Strings
             string tempStrRe = " ";
             while (true)
             {
-                if (tempStr.Length == sizeOfString)
+                if (tempStr.Length >= sizeOfString)
+                {
+                    return tempStr.Substring(0, sizeOfString);
+                }
+                else if (!aFormatear.Contains(caracterMascara))
                 {
                     return tempStr;
                 }
@@ -328,7 +333,8 @@ namespace LorneLix.Strings
         {
             string Num2Text = "";
             value = Math.Truncate(value);
-            if (value == 0) Num2Text = "CERO";
+            if (value < 0) Num2Text = "MENOS " + toText(-value);
+            else if (value == 0) Num2Text = "CERO";
             else if (value == 1) Num2Text = "UNO";
             else if (value == 2) Num2Text = "DOS";
             else if (value == 3) Num2Text = "TRES";
@@ -374,7 +380,7 @@ namespace LorneLix.Strings
             else if (value < 2000000) Num2Text = "UN MILLON " + toText(value % 1000000);
             else if (value < 1000000000000)
             {
-                Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES ";
+                Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES";
                 if ((value - Math.Truncate(value / 1000000) * 1000000) > 0) Num2Text = Num2Text + " " + toText(value - Math.Truncate(value / 1000000) * 1000000);
             }
 

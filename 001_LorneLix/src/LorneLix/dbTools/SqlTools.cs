@@ -50,7 +50,7 @@ namespace LorneLix.dbTools
         public SqlTools(String server, String Base, String user, String pass)
         {
 
-            rPropConnectionString = "Data Source=" + server + ";Initial Catalog=" + Base + ";User ID=" + user + ";Password=" + pass+ ";";
+            rPropConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = Base, UserID = user, Password = pass }.ConnectionString;
             rPropServer = server;
             rPropBase = Base;
             rPropUser = user;
