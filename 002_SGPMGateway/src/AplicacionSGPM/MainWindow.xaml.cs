@@ -81,8 +81,6 @@ namespace SGPMVeltalix
             m_notifyIcon.Icon = SGPMgateway.Properties.Resources.sgpm_gateway;
             m_notifyIcon.Click += new EventHandler(m_notifyIcon_Click);
 
-            this.StateChanged += OnStateChanged;
-
             CG = Registry.CurrentUser.OpenSubKey(@"Software\ATIO\ControlGAS\Information\");
 
             if (CG != null)
@@ -204,6 +202,7 @@ namespace SGPMVeltalix
                                 addLine("----------------------------------");
                             }
                         }
+                        dr.Close();
                         cmd = new OdbcCommand("SELECT cveest FROM GASOLINERAS WHERE COD=" + codgas, conec);
                         estacion = cmd.ExecuteScalar().ToString();
                         cmd.Dispose();
@@ -390,8 +389,9 @@ namespace SGPMVeltalix
                                                     retorno = "info" + "|" + "0" + "|" + "Bomba invalida X0211 ";
                                                     addLine("[" + idOfSocket.ToString() + "] Bomba invalida");
                                                 }
-                                                catch (Exception)
+                                                catch (Exception ex)
                                                 {
+                                                    retorno = "getInfo error: " + ex.Message;
                                                 }
                                             };
 
@@ -770,7 +770,7 @@ namespace SGPMVeltalix
                                         if (!formaPago2)
                                             retorno = setTar(nroTrn, numTar, msj, nroAut, mto1, tipoTarjeta, codigo, empresa, formaPago2, string.Empty, string.Empty, string.Empty, mto2, string.Empty);
                                         else
-                                            retorno = setTar(nroTrn, numTar, msj, nroAut, mto1, tipoTarjeta, codigo, empresa, formaPago2, numTar2, msj, msj2, mto2, tipoTarjeta2);
+                                            retorno = setTar(nroTrn, numTar, msj, nroAut, mto1, tipoTarjeta, codigo, empresa, formaPago2, numTar2, msj2, string.Empty, mto2, tipoTarjeta2);
                                     }
                                     else
                                     {
@@ -996,6 +996,10 @@ namespace SGPMVeltalix
             {
                 addLine("Debug5: " + ex.Message);
             }
+            finally
+            {
+                ((TcpClient)objClient).Close();
+            }
         }
 
         private bool ActualizaDespacho(long despacho, int codgas, int codcli, int tarjeta, int nrovehi)
@@ -1016,8 +1020,9 @@ namespace SGPMVeltalix
                         return true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                addLine("ActualizaDespacho: " + ex.Message);
             }
             return false;
         }
@@ -1045,7 +1050,7 @@ namespace SGPMVeltalix
             }
             catch (Exception ex)
             {
-
+                addLine("ActualizaDespachoFactura: " + ex.Message);
             }
             return false;
         }
@@ -1061,6 +1066,7 @@ namespace SGPMVeltalix
                 bool isEfectivo2 = false;
 
                 string codext = "";
+                string codext2 = "";
 
                 string datref = "";
 
@@ -1103,11 +1109,11 @@ namespace SGPMVeltalix
 
                 if (formaPago2)
                 {
-                    codext = RegresaString("SELECT codext, den FROM Valores WHERE codbco =? AND den =?", new string[] { codbco, tipoTarjeta2 }, "codext").Trim();
+                    codext2 = RegresaString("SELECT codext, den FROM Valores WHERE codbco =? AND den =?", new string[] { codbco, tipoTarjeta2 }, "codext").Trim();
 
-                    if (codext.Length >= 2)
+                    if (codext2.Length >= 2)
                     {
-                        aux = codext.Substring(1, 2);
+                        aux = codext2.Substring(1, 2);
                         Int32.TryParse(aux, out codbco_);
                         aux = codbco_.ToString().PadLeft(2, '0');
                     }
@@ -1158,7 +1164,7 @@ namespace SGPMVeltalix
                     bool registra = MovTar(isEfectivo, empresa, nrotrn, codgas, datroute, CodMdaEcu, codbco, tiptar, numTar, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext, msj, mto1);
                     if (formaPago2 && registra)
                     {
-                        registra = MovTar(isEfectivo2, empresa, nrotrn, codgas, datroute, CodMdaEcu, codbco, codbco_2, numTar2, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext, msj2, mto2);
+                        registra = MovTar(isEfectivo2, empresa, nrotrn, codgas, datroute, CodMdaEcu, codbco, codbco_2, numTar2, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext2, msj2, mto2);
                     }
                     if (registra)
                     {
@@ -1465,7 +1471,7 @@ namespace SGPMVeltalix
             {
                 for (int i = 0; i < Cliente_Bomba_Despacho.GetLength(1); i++)
                 {
-                    if (Cliente_Bomba_Despacho[empresa - 1, i, 1] == despacho || (Cliente_Bomba_Despacho[empresa - 1, i, 0] != -1 && Cliente_Bomba_Despacho[empresa - 1, i, 1] == 0))
+                    if (Cliente_Bomba_Despacho[empresa - 1, i, 1] == despacho || ((bomba == -1 || Cliente_Bomba_Despacho[empresa - 1, i, 0] == bomba) && Cliente_Bomba_Despacho[empresa - 1, i, 1] == 0))
                     {
                         Cliente_Bomba_Despacho[empresa - 1, i, 0] = 0;
                         Cliente_Bomba_Despacho[empresa - 1, i, 1] = 0;
@@ -1763,8 +1769,9 @@ namespace SGPMVeltalix
                     datos.Load(cmd.ExecuteReader());
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                addLine("GetDespacho: " + ex.Message);
             }
             return datos;
         }

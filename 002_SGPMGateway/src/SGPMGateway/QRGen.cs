@@ -71,6 +71,8 @@ namespace SGPMgateway
             tdes.Padding = PaddingMode.Zeros;
             ICryptoTransform tdesEncrypt = tdes.CreateEncryptor();
             var encryptedData = tdesEncrypt.TransformFinalBlock(data, 0, data.Length);
+            tdesEncrypt.Dispose();
+            tdes.Clear();
             return Convert.ToBase64String(encryptedData);
         }
     }
