@@ -55,6 +55,9 @@ namespace SqlServer
                 catch (ObjectDisposedException)
                 {
                 }
+                catch (InvalidOperationException)
+                {
+                }
             }) { IsBackground = true }.Start();
         }
 
