@@ -70,7 +70,7 @@ namespace SGPMVeltalix
 
             this.btnIniciar.IsEnabled = false;
 
-            this.Closed += Window1_Closed;
+            this.Closed += MainWindow_Closed;
             this.StateChanged += OnStateChanged;
             this.IsVisibleChanged += OnIsVisibleChanged;
 
@@ -1060,7 +1060,7 @@ namespace SGPMVeltalix
         {
             string retorno = string.Empty;
 
-            if (GetInfo(empresa, nrotrn))
+            if (ValidaDespachoEmpresa(empresa, nrotrn))
             {
                 bool isEfectivo = false;
                 bool isEfectivo2 = false;
@@ -1070,10 +1070,10 @@ namespace SGPMVeltalix
 
                 string datref = "";
 
-                string aux = "";
+                string datref2 = "";
 
                 int codbco_ = 0;
-                int codbco_2 = 0;
+                int tiptar2 = 0;
 
                 double total_ = 0;
                 int tiptar = 0;
@@ -1113,19 +1113,19 @@ namespace SGPMVeltalix
 
                     if (codext2.Length >= 2)
                     {
-                        aux = codext2.Substring(1, 2);
-                        Int32.TryParse(aux, out codbco_);
-                        aux = codbco_.ToString().PadLeft(2, '0');
+                        datref2 = codext2.Substring(1, 2);
+                        Int32.TryParse(datref2, out codbco_);
+                        datref2 = codbco_.ToString().PadLeft(2, '0');
                     }
 
                     if (tipoTarjeta2.ToLower().Equals("efectivo"))
                     { //efectivo
                         isEfectivo2 = true;
-                        aux = "01";
+                        datref2 = "01";
                         numTar2 = "        ";
                     }
-                    codbco_2 = getTipTar(empresa, aux); ;
-                    if (codbco_2 == 0)
+                    tiptar2 = getTipTar(empresa, datref2); ;
+                    if (tiptar2 == 0)
                     {
                         return "Tipo de tarjeta incorrecto";
                     }
@@ -1133,7 +1133,7 @@ namespace SGPMVeltalix
                     total_ = mto1 + mto2;
                 }
 
-                string CodMdaEcu = string.Empty;
+                string formasPago = string.Empty;
 
                 foreach (DataRow dr in GetDespacho(nrotrn).Rows)
                 {
@@ -1146,11 +1146,11 @@ namespace SGPMVeltalix
                     double importe = Convert.ToDouble(dr["TOTAL"]);
 
                     if (!formaPago2)
-                        CodMdaEcu = getDatRef(mto1, datref);
+                        formasPago = getDatRef(mto1, datref);
                     else
-                        CodMdaEcu = getDatRef(mto1, datref, formaPago2, mto2, aux);
+                        formasPago = getDatRef(mto1, datref, formaPago2, mto2, datref2);
 
-                    if (string.IsNullOrEmpty(CodMdaEcu))
+                    if (string.IsNullOrEmpty(formasPago))
                         return "info|0|Error al definir las formas de pago";
 
                     total_ = Math.Round(total_, 3);
@@ -1161,10 +1161,10 @@ namespace SGPMVeltalix
                     else if (total_ > importe)
                         return string.Format("info|0|Monto excedido|{0}|{1}", total_, importe);
 
-                    bool registra = MovTar(isEfectivo, empresa, nrotrn, codgas, datroute, CodMdaEcu, codbco, tiptar, numTar, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext, msj, mto1);
+                    bool registra = MovTar(isEfectivo, empresa, nrotrn, codgas, datroute, formasPago, codbco, tiptar, numTar, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext, msj, mto1);
                     if (formaPago2 && registra)
                     {
-                        registra = MovTar(isEfectivo2, empresa, nrotrn, codgas, datroute, CodMdaEcu, codbco, codbco_2, numTar2, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext2, msj2, mto2);
+                        registra = MovTar(isEfectivo2, empresa, nrotrn, codgas, datroute, formasPago, codbco, tiptar2, numTar2, nroAut, Convert.ToInt32(dr["fchcor"]), Convert.ToInt32(dr["nrotur"]), Convert.ToInt32(dr["codisl"]), codext2, msj2, mto2);
                     }
                     if (registra)
                     {
@@ -1405,9 +1405,9 @@ namespace SGPMVeltalix
                 if (QR)
                 {
                     SGPMgateway.QRPrinter qr = new SGPMgateway.QRPrinter();
-                    int numeroDeLetras;
-                    var cadena = qr.GetQRPrinter(estacion, nroDespacho, bomba, infoDespacho.Select(s => s.Fecha).First(), out numeroDeLetras);
-                    retorno = retorno + "|" + numeroDeLetras + "|" + string.Join("@", infoDespacho.Select(s => s.Estacion).First(), infoDespacho.Select(s => s.Empresa).First(), infoDespacho.Select(s => s.Fecha).First().ToString("dd/MM/yyyy"), infoDespacho.Select(s => s.Hora).First(), Math.Round(importeSinIva, 2), Math.Round(importeIva, 2), importeTotal.ToString("N2"), cadena);
+                    int webid;
+                    var cadena = qr.GetQRPrinter(estacion, nroDespacho, bomba, infoDespacho.Select(s => s.Fecha).First(), out webid);
+                    retorno = retorno + "|" + webid + "|" + string.Join("@", infoDespacho.Select(s => s.Estacion).First(), infoDespacho.Select(s => s.Empresa).First(), infoDespacho.Select(s => s.Fecha).First().ToString("dd/MM/yyyy"), infoDespacho.Select(s => s.Hora).First(), Math.Round(importeSinIva, 2), Math.Round(importeIva, 2), importeTotal.ToString("N2"), cadena);
                 }
             }
             else
@@ -1427,7 +1427,7 @@ namespace SGPMVeltalix
         /// <summary>
         /// Valida que el despacho esté asignado a la empresa.
         /// </summary>
-        private bool GetInfo(int empresa, long nrotrn)
+        private bool ValidaDespachoEmpresa(int empresa, long nrotrn)
         {
             bool respuesta = false;
             if (empresa == 2)
@@ -1525,7 +1525,7 @@ namespace SGPMVeltalix
         /// </summary>
         private bool BombaDespachoDuplicado(int empresa, int bomba, out string mensajeError)
         {
-            bool dupliacdo = false;
+            bool duplicado = false;
             mensajeError = string.Empty;
             for (int i = 0; i < Cliente_Bomba_Despacho.GetLength(2); i++)
             {
@@ -1533,17 +1533,17 @@ namespace SGPMVeltalix
                 {
                     if (i != (empresa - 1) && Cliente_Bomba_Despacho[i, j, 0] == bomba)
                     {
-                        dupliacdo = true;
+                        duplicado = true;
                         mensajeError = "Bomba asignado a otro cliente";
                         break;
                     }
                 }
 
-                if (dupliacdo)
+                if (duplicado)
                     break;
             }
 
-            return dupliacdo;
+            return duplicado;
         }
 
         /// <summary>
@@ -1846,7 +1846,7 @@ namespace SGPMVeltalix
 
         private Dictionary<int, List<KeyValuePair<string, object>>> RegresaInfoTable(string sql, string[] paramValue = null)
         {
-            Dictionary<int, List<KeyValuePair<string, object>>> vlau = new Dictionary<int, List<KeyValuePair<string, object>>>();
+            Dictionary<int, List<KeyValuePair<string, object>>> filas = new Dictionary<int, List<KeyValuePair<string, object>>>();
             try
             {
                 using (OdbcConnection conec = new OdbcConnection(connectionstring))
@@ -1861,66 +1861,66 @@ namespace SGPMVeltalix
                     if (conec.State == ConnectionState.Closed)
                         conec.Open();
 
-                    OdbcDataReader odbdData = cmd.ExecuteReader();
+                    OdbcDataReader odbcData = cmd.ExecuteReader();
                     var nRow = 0;
-                    if (odbdData.HasRows)
+                    if (odbcData.HasRows)
                     {
-                        while (odbdData.Read())
+                        while (odbcData.Read())
                         {
                             try
                             {
 
                                 List<KeyValuePair<string, object>> row = new List<KeyValuePair<string, object>>();
-                                for (int j = 0; j < odbdData.FieldCount; j++)
+                                for (int j = 0; j < odbcData.FieldCount; j++)
                                 {
-                                    switch (Type.GetTypeCode(odbdData.GetValue(j).GetType()))
+                                    switch (Type.GetTypeCode(odbcData.GetValue(j).GetType()))
                                     {
                                         case TypeCode.DBNull:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), null));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), null));
                                             break;
                                         case TypeCode.Boolean:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetBoolean(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetBoolean(j)));
                                             break;
                                         case TypeCode.Char:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetChar(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetChar(j)));
                                             break;
                                         case TypeCode.Byte:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetByte(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetByte(j)));
                                             break;
                                         case TypeCode.Int16:
                                         case TypeCode.UInt16:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetInt16(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt16(j)));
                                             break;
                                         case TypeCode.Int32:
                                         case TypeCode.UInt32:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetInt32(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt32(j)));
                                             break;
                                         case TypeCode.Int64:
                                         case TypeCode.UInt64:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetInt64(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt64(j)));
                                             break;
                                         case TypeCode.Single:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetFloat(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetFloat(j)));
                                             break;
                                         case TypeCode.Double:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetDouble(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDouble(j)));
                                             break;
                                         case TypeCode.Decimal:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetDecimal(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDecimal(j)));
                                             break;
                                         case TypeCode.DateTime:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), odbdData.GetDateTime(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDateTime(j)));
                                             break;
                                         case TypeCode.SByte:
                                         case TypeCode.Object:
                                         case TypeCode.String:
                                         case TypeCode.Empty:
                                         default:
-                                            row.Add(new KeyValuePair<string, object>(odbdData.GetName(j).ToString(), string.IsNullOrEmpty(odbdData.GetValue(j).ToString()) ? null : odbdData.GetValue(j).ToString()));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), string.IsNullOrEmpty(odbcData.GetValue(j).ToString()) ? null : odbcData.GetValue(j).ToString()));
                                             break;
                                     }
                                 }
-                                vlau.Add(nRow, row);
+                                filas.Add(nRow, row);
 
                             }
                             catch (Exception ex)
@@ -1944,12 +1944,12 @@ namespace SGPMVeltalix
                 addLine("NRO_MOV: " + ex.Message + sql);
             }
 
-            return vlau;
+            return filas;
         }
 
         private List<InfoDespacho> RegresaInfoDespacho(int codgas, int nrotrn)
         {
-            List<InfoDespacho> liden = new List<InfoDespacho>();
+            List<InfoDespacho> infoDespacho = new List<InfoDespacho>();
             try
             {
                 using (OdbcConnection conec = new OdbcConnection(connectionstring))
@@ -1960,31 +1960,31 @@ namespace SGPMVeltalix
                         cmd.Parameters.AddWithValue("@codgas", codgas);
                         cmd.Parameters.AddWithValue("@nrotrn", nrotrn);
                         cmd.Parameters.AddWithValue("@nrotrn", nrotrn + 9);
-                        OdbcDataReader odbdData = cmd.ExecuteReader();
+                        OdbcDataReader odbcData = cmd.ExecuteReader();
 
-                        if (odbdData.HasRows)
+                        if (odbcData.HasRows)
                         {
-                            while (odbdData.Read())
+                            while (odbcData.Read())
                             {
                                 try
                                 {
                                     InfoDespacho lD = new InfoDespacho();
-                                    lD.NroTrn = odbdData.GetInt32(0);
-                                    lD.CodigoGasolinera = odbdData.GetInt32(1);
-                                    lD.Estacion = odbdData.GetString(2);
-                                    lD.Denominacion = odbdData.GetString(3);
-                                    lD.Combustible = Convert.ToBoolean(odbdData.GetInt32(4));
-                                    lD.CodigoProducto = odbdData.GetInt32(5);
-                                    lD.Producto = odbdData.GetString(6);
-                                    lD.Fecha = DateTime.FromOADate(odbdData.GetInt32(7) + 1);
-                                    lD.Hora = odbdData.GetString(8);
-                                    lD.Cantidad = odbdData.GetDouble(9);
-                                    lD.Monto = odbdData.GetDouble(10);
-                                    lD.Precio = odbdData.GetDouble(11);
-                                    lD.IVA = odbdData.GetDouble(12) / 100;
-                                    lD.IIEPS = odbdData.GetDouble(13);
-                                    lD.Empresa = odbdData.GetString(14);
-                                    liden.Add(lD);
+                                    lD.NroTrn = odbcData.GetInt32(0);
+                                    lD.CodigoGasolinera = odbcData.GetInt32(1);
+                                    lD.Estacion = odbcData.GetString(2);
+                                    lD.Denominacion = odbcData.GetString(3);
+                                    lD.Combustible = Convert.ToBoolean(odbcData.GetInt32(4));
+                                    lD.CodigoProducto = odbcData.GetInt32(5);
+                                    lD.Producto = odbcData.GetString(6);
+                                    lD.Fecha = DateTime.FromOADate(odbcData.GetInt32(7) + 1);
+                                    lD.Hora = odbcData.GetString(8);
+                                    lD.Cantidad = odbcData.GetDouble(9);
+                                    lD.Monto = odbcData.GetDouble(10);
+                                    lD.Precio = odbcData.GetDouble(11);
+                                    lD.IVA = odbcData.GetDouble(12) / 100;
+                                    lD.IIEPS = odbcData.GetDouble(13);
+                                    lD.Empresa = odbcData.GetString(14);
+                                    infoDespacho.Add(lD);
                                 }
                                 catch (Exception ex)
                                 {
@@ -2004,7 +2004,7 @@ namespace SGPMVeltalix
                 addLine("Consulta Despacho: " + ex.Message);
             }
 
-            return liden;
+            return infoDespacho;
         }
 
         private double getTimeOut()
@@ -2069,11 +2069,11 @@ namespace SGPMVeltalix
 
                     try
                     {
-                        string ae = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Logs", DateTime.Now.ToString("yyyyMM/"));
-                        if (!Directory.Exists(ae))
-                            Directory.CreateDirectory(ae);
-                        ae = ae + (DateTime.Now.Day.ToString()) + "SGPMgatewayLog.atio";
-                        File.AppendAllText(ae, dt + Environment.NewLine);
+                        string rutaLog = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"Logs", DateTime.Now.ToString("yyyyMM/"));
+                        if (!Directory.Exists(rutaLog))
+                            Directory.CreateDirectory(rutaLog);
+                        rutaLog = rutaLog + (DateTime.Now.Day.ToString()) + "SGPMgatewayLog.atio";
+                        File.AppendAllText(rutaLog, dt + Environment.NewLine);
                     }
                     catch
                     {
@@ -2151,7 +2151,7 @@ namespace SGPMVeltalix
             hilo.Start();
         }
 
-        private void Window1_Closed(object sender, EventArgs e)
+        private void MainWindow_Closed(object sender, EventArgs e)
         {
             ShowTrayIcon(false);
             m_notifyIcon.Dispose();
