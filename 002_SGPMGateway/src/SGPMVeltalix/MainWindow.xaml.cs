@@ -251,8 +251,7 @@ namespace SGPMVeltalix
         private void CreateSocket()
         {
             addLine("Server on... 1");
-            IPAddress ipAd = IPAddress.Any;
-            serverSocket = new TcpListener(ipAd, Puerto);
+            serverSocket = new TcpListener(IPAddress.Any, Puerto);
             addLine("Server on... 2");
             serverSocket.Start();
 
@@ -318,11 +317,7 @@ namespace SGPMVeltalix
                         if (read == 0)
                             return;
 
-                        byte[] bytes = new byte[read];
-                        for (int i = 0; i < read; i++)
-                            bytes[i] = bytesFrom[i];
-
-                        string dataFromClient = System.Text.Encoding.UTF8.GetString(bytes);
+                        string dataFromClient = System.Text.Encoding.UTF8.GetString(bytesFrom, 0, read);
                         string[] arreglo = dataFromClient.Split('|');
 
                         addLine("Mensaje: [" + idOfSocket.ToString() + "] [" + dataFromClient + "]");
@@ -655,9 +650,7 @@ namespace SGPMVeltalix
 
                                             int.TryParse(sfactura, out factura);
 
-                                            Dictionary<int, List<KeyValuePair<string, object>>> obj = new Dictionary<int, List<KeyValuePair<string, object>>>();
-
-                                            obj = RegresaInfoTable("SELECT nrotrn, codgas, nrofac FROM DESPACHOS WHERE codgas =? and nrotrn =? ", new string[] { codgas.ToString(), (despacho * 10).ToString() });
+                                            Dictionary<int, List<KeyValuePair<string, object>>> obj = RegresaInfoTable("SELECT nrotrn, codgas, nrofac FROM DESPACHOS WHERE codgas =? and nrotrn =? ", new string[] { codgas.ToString(), (despacho * 10).ToString() });
 
                                             if (obj.Count > 0)
                                             {
@@ -743,7 +736,7 @@ namespace SGPMVeltalix
                                         }
 
                                         long nroTrn = Convert.ToInt64(arreglo[1]);
-                                        string numTar = arreglo[2].ToString().Replace("*", "0");
+                                        string numTar = arreglo[2].Replace("*", "0");
                                         string msj = arreglo[3];
                                         string nroAut = arreglo[4];
                                         string tipoTarjeta = arreglo[5];
@@ -761,7 +754,7 @@ namespace SGPMVeltalix
 
                                         if (formaPago2)
                                         {
-                                            numTar2 = arreglo[8].ToString().Replace("*", "0");
+                                            numTar2 = arreglo[8].Replace("*", "0");
                                             msj2 = arreglo[9];
                                             tipoTarjeta2 = arreglo[10];
                                             mto2 = Math.Round(Convert.ToSingle(arreglo[11]), 3);
@@ -1124,7 +1117,7 @@ namespace SGPMVeltalix
                         datref2 = "01";
                         numTar2 = "        ";
                     }
-                    tiptar2 = getTipTar(empresa, datref2); ;
+                    tiptar2 = getTipTar(empresa, datref2);
                     if (tiptar2 == 0)
                     {
                         return "Tipo de tarjeta incorrecto";
@@ -1876,47 +1869,47 @@ namespace SGPMVeltalix
                                     switch (Type.GetTypeCode(odbcData.GetValue(j).GetType()))
                                     {
                                         case TypeCode.DBNull:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), null));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), null));
                                             break;
                                         case TypeCode.Boolean:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetBoolean(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetBoolean(j)));
                                             break;
                                         case TypeCode.Char:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetChar(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetChar(j)));
                                             break;
                                         case TypeCode.Byte:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetByte(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetByte(j)));
                                             break;
                                         case TypeCode.Int16:
                                         case TypeCode.UInt16:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt16(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetInt16(j)));
                                             break;
                                         case TypeCode.Int32:
                                         case TypeCode.UInt32:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt32(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetInt32(j)));
                                             break;
                                         case TypeCode.Int64:
                                         case TypeCode.UInt64:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetInt64(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetInt64(j)));
                                             break;
                                         case TypeCode.Single:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetFloat(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetFloat(j)));
                                             break;
                                         case TypeCode.Double:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDouble(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetDouble(j)));
                                             break;
                                         case TypeCode.Decimal:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDecimal(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetDecimal(j)));
                                             break;
                                         case TypeCode.DateTime:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), odbcData.GetDateTime(j)));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), odbcData.GetDateTime(j)));
                                             break;
                                         case TypeCode.SByte:
                                         case TypeCode.Object:
                                         case TypeCode.String:
                                         case TypeCode.Empty:
                                         default:
-                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j).ToString(), string.IsNullOrEmpty(odbcData.GetValue(j).ToString()) ? null : odbcData.GetValue(j).ToString()));
+                                            row.Add(new KeyValuePair<string, object>(odbcData.GetName(j), string.IsNullOrEmpty(odbcData.GetValue(j).ToString()) ? null : odbcData.GetValue(j).ToString()));
                                             break;
                                     }
                                 }
@@ -2011,8 +2004,7 @@ namespace SGPMVeltalix
         {
             if (File.Exists("SGPMgateway.atio"))
             {
-                string[] lineas;
-                lineas = File.ReadAllLines("SGPMgateway.atio");
+                string[] lineas = File.ReadAllLines("SGPMgateway.atio");
                 if (lineas.Length > 0)
                 {
                     string lineaTimeOut = lineas[0].Trim();
