@@ -12,7 +12,7 @@ namespace LorneLix.ADandHardware
 
         public string rGetInfoStandarPC()
         {
-            return rvz = MacAddres() + "/" + ProssID() + "/" + SerialBIOS();
+            return rvz = MacAddress() + "/" + ProssID() + "/" + SerialBIOS();
         }
 
         public string rGetInfoStandarPCV3()
@@ -56,7 +56,7 @@ namespace LorneLix.ADandHardware
             return Dns.GetHostName();
         }
 
-        string MacAddres()
+        string MacAddress()
         {
             query = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration");
             queryCollection = query.Get();

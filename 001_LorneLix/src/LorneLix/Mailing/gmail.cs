@@ -11,13 +11,13 @@ namespace LorneLix.Mailing
         private string gmailUserName { get; set; }
         private string gmailPassword { get; set; }
 
-        private string gmailReplayTo { get; set; }
+        private string gmailReplyTo { get; set; }
 
         public gmail(string gmailUser, string gmailPass, string remiente, string nombre, string to)
         {
             gmailUserName = gmailUser;
             gmailPassword = gmailPass;
-            gmailReplayTo = remiente;
+            gmailReplyTo = remiente;
 
             this.Sender = new MailAddress(remiente, "");
             this.From = new MailAddress(gmailUser, nombre);

@@ -11,13 +11,13 @@ namespace LorneLix.Mailing
         private string hotmailUserName { get; set; }
         private string hotmailPassword { get; set; }
 
-        private string hotmailReplayTo { get; set; }
+        private string hotmailReplyTo { get; set; }
 
         public hotmail(string hotmailUser, string hotmailPass, string remiente, string nombre, string to)
         {
             hotmailUserName = hotmailUser;
             hotmailPassword = hotmailPass;
-            hotmailReplayTo = remiente;
+            hotmailReplyTo = remiente;
 
             this.Sender = new MailAddress(remiente, "");
             this.From = new MailAddress(hotmailUser, nombre);

@@ -44,8 +44,8 @@ namespace LorneLix.Strings
 
         public static string rGetTextNumberSt(double number)
         {
-            formatStr formatCLass = new formatStr();
-            return formatCLass.toText(number);
+            formatStr formatClass = new formatStr();
+            return formatClass.toText(number);
         }
 
         public static string rGetStringFormatAsNumSt(string aFormatear, int sizeOfString)

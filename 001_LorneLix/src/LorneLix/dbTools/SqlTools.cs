@@ -1,5 +1,4 @@
 using System;
-using System.Management;
 using System.Data.SqlClient;
 using System.Data;
 using System.Xml;
@@ -297,18 +296,16 @@ namespace LorneLix.dbTools
         /// </summary>
         public String rGetXMLStringDatasetFromQuery(String query)
         {
-            DataSet query1 = rGetDataSetFromQuery(query);
+            DataSet ds = rGetDataSetFromQuery(query);
 
 
             MemoryStream stream = new MemoryStream();
 
-            query1.WriteXml(stream, XmlWriteMode.WriteSchema);
+            ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 
-            XmlTextWriter writer = new XmlTextWriter(stream, System.Text.Encoding.UTF8);
-            stream = (MemoryStream)writer.BaseStream;
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             string ContentASString = encoding.GetString(stream.ToArray());
-            query1.Dispose();
+            ds.Dispose();
             stream.Dispose();
 
             GC.Collect();
@@ -317,17 +314,17 @@ namespace LorneLix.dbTools
 
         public String rGetXMLFileDatasetFromQueryZIP(String query)
         {
-            DataSet query1 = rGetDataSetFromQuery(query);
+            DataSet ds = rGetDataSetFromQuery(query);
             
 
             string tempFilename = "tempDataSet-" + new Random().NextDouble().ToString() + "-" + DateTime.Now.Millisecond.ToString() + ".txt";
 
            FileStream stream = new FileStream(tempFilename, FileMode.Create);
 
-            query1.WriteXml(stream, XmlWriteMode.WriteSchema);
+            ds.WriteXml(stream, XmlWriteMode.WriteSchema);
             stream.Close();
             stream.Dispose();
-            query1.Dispose();
+            ds.Dispose();
 
             string ContentASString = Compress.CompresorStr.rGetStringCompressStF(tempFilename);
           
@@ -338,15 +335,15 @@ namespace LorneLix.dbTools
 
         public String rGetXMLFileDatasetFromQueryZIP(String query, string fileName)
         {
-            DataSet query1 = rGetDataSetFromQuery(query);
+            DataSet ds = rGetDataSetFromQuery(query);
 
 
             FileStream stream = new FileStream(fileName, FileMode.Create);
 
-            query1.WriteXml(stream, XmlWriteMode.WriteSchema);
+            ds.WriteXml(stream, XmlWriteMode.WriteSchema);
             stream.Close();
             stream.Dispose();
-            query1.Dispose();
+            ds.Dispose();
 
             string ContentASString = Compress.CompresorStr.rGetStringCompressStF(fileName);
 
@@ -364,8 +361,6 @@ namespace LorneLix.dbTools
 
             ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 
-            XmlTextWriter writer = new XmlTextWriter(stream, System.Text.Encoding.UTF8);
-            stream = (MemoryStream)writer.BaseStream;
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             string ContentASString = encoding.GetString(stream.ToArray());
             
@@ -378,19 +373,17 @@ namespace LorneLix.dbTools
         /// </summary>
         public String rGetXMLStringDatasetFromQueryZIP(String query)
         {
-            DataSet query1 = rGetDataSetFromQuery(query);
+            DataSet ds = rGetDataSetFromQuery(query);
 
 
             MemoryStream stream = new MemoryStream();
 
-            query1.WriteXml(stream, XmlWriteMode.WriteSchema);
+            ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 
-            XmlTextWriter writer = new XmlTextWriter(stream, System.Text.Encoding.UTF8);
-            stream = (MemoryStream)writer.BaseStream;
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
 
             String ContentASString = Compress.CompresorStr.rGetStringCompressSt(encoding.GetString(stream.ToArray()));
-            query1.Dispose();
+            ds.Dispose();
             stream.Dispose();
 
             return ContentASString;
@@ -399,18 +392,18 @@ namespace LorneLix.dbTools
         public DataSet rGetDataSetFromXMLString(string stringXMLDataSet)
         {
             StringReader strReader = new StringReader(stringXMLDataSet);
-            DataSet queryNew = new DataSet();
-            queryNew.ReadXml(rGetSafeXmlReader(strReader), XmlReadMode.ReadSchema);
-            return queryNew;
+            DataSet ds = new DataSet();
+            ds.ReadXml(rGetSafeXmlReader(strReader), XmlReadMode.ReadSchema);
+            return ds;
         }
 
         public DataSet rGetDataSetFromXMLStringZIP(string stringXMLDataSetZIP)
         {
             stringXMLDataSetZIP = Compress.CompresorStr.rGetStringDesCompressSt(stringXMLDataSetZIP);
             StringReader strReader = new StringReader(stringXMLDataSetZIP);
-            DataSet queryNew = new DataSet();
-            queryNew.ReadXml(rGetSafeXmlReader(strReader), XmlReadMode.ReadSchema);
-            return queryNew;
+            DataSet ds = new DataSet();
+            ds.ReadXml(rGetSafeXmlReader(strReader), XmlReadMode.ReadSchema);
+            return ds;
         }
 
         private XmlReader rGetSafeXmlReader(TextReader textReader)
